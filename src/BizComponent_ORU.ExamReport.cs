@@ -3,7 +3,6 @@ using IxviTra.Adapter.ReceiveToSIModel;
 using Microsoft.Practices.EnterpriseLibrary.Data;
 using NHapi.Model.V24.Message;
 using NHapi.Model.V24.Group;
-using NHapi.Model.V24.Segment;
 using System;
 using System.Data;
 using System.Data.Common;
@@ -54,15 +53,17 @@ namespace IxviTra.Adapter.BizComponent.ORU
             SqlDataAccess.AddInParameter(ctx, dbCommand, "ReportTime", DbType.DateTime2, now);
             SqlDataAccess.ExecuteNonQuery(ctx, dbCommand);
 
-            for (int i = 0; i < order.OBSERVATIONRepetitionsUsed; i++)
-            {
-                // OBX-8 "AA" is HL7 table 0078's very abnormal: a critical value.
-                OBX obx = order.GetOBSERVATION(i).OBX;
-                if (obx.GetAbnormalFlags(0).Value != "AA") continue;
+            // OBX-8 "AA" is HL7 table 0078's very abnormal: a critical value.
+            int[] criticals = Enumerable.Range(0, order.OBSERVATIONRepetitionsUsed)
+                .Where(i => order.GetOBSERVATION(i).OBX.GetAbnormalFlags(0).Value == "AA").ToArray();
+            if (criticals.Length == 0) return;
 
-                VisitRecordEntity visit = DataFactory.GetVisitRecortByApplNo(ctx, apply.ApplyNo);
-                MedItemEntity item = DataFactory.GetMedItemListdByItemNo(ctx, itemNo).FirstOrDefault();
-                EmployeeEntity doctor = DataFactory.GetZZYS(ctx, visit.VisitNo);
+            VisitRecordEntity visit = DataFactory.GetVisitRecortByApplNo(ctx, apply.ApplyNo);
+            MedItemEntity item = DataFactory.GetMedItemListdByItemNo(ctx, itemNo).FirstOrDefault();
+            EmployeeEntity doctor = DataFactory.GetZZYS(ctx, visit.VisitNo);
+            MedOrderEntity medOrder = DataFactory.GetMedOrderByItemNo(ctx, itemNo);
+            foreach (int i in criticals)
+            {
                 Notice.Critical critical = new Notice.Critical
                 {
                     LinkNo = reportNo,
@@ -76,7 +77,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
                     RecObjectId = doctor == null ? null : doctor.EmpNo,
                     ReceiveType = NoticeReceiveType.Employee
                 };
-                SendCriticalMsg(critical, visit.PtType, DataFactory.GetMedOrderByItemNo(ctx, itemNo), ctx);
+                SendCriticalMsg(critical, visit.PtType, medOrder, ctx);
             }
         }
 
