@@ -21,7 +21,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
         {
             ORU_R01_ORDER_OBSERVATION order = msg.GetPATIENT_RESULT(0).GetORDER_OBSERVATION(0);
             string itemNo = order.ORC.PlacerOrderNumber.EntityIdentifier.Value;
-            ExamApplyMtEntity apply = DataFactory.GetExamApplyByApplyNo(ctx, itemNo);
+            ExamApplyMtEntity apply = DataFactory.GetExamApplyByItemNo(ctx, itemNo);
             if (apply == null)
                 throw new Exception("未找到有效的检查申请:" + itemNo);
 
@@ -58,8 +58,8 @@ namespace IxviTra.Adapter.BizComponent.ORU
                 .Where(i => order.GetOBSERVATION(i).OBX.GetAbnormalFlags(0).Value == "AA").ToArray();
             if (criticals.Length == 0) return;
 
-            VisitRecordEntity visit = DataFactory.GetVisitRecortByApplNo(ctx, apply.ApplyNo);
-            MedItemEntity item = DataFactory.GetMedItemListdByItemNo(ctx, itemNo).FirstOrDefault();
+            VisitRecordEntity visit = DataFactory.GetVisitRecordByApplyNo(ctx, apply.ApplyNo);
+            MedItemEntity item = DataFactory.GetMedItemListByItemNo(ctx, itemNo).FirstOrDefault();
             EmployeeEntity doctor = DataFactory.GetZZYS(ctx, visit.VisitNo);
             MedOrderEntity medOrder = DataFactory.GetMedOrderByItemNo(ctx, itemNo);
             foreach (int i in criticals)

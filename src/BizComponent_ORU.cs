@@ -39,7 +39,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             // follows the outpatient and emergency settings.
             if (ptType == "I")
             {
-                string sendType = DataFactory.GetSetParamCtrl(ctx, "公用_住院危急值推送方式");
+                string sendType = DataFactory.GetSiteParamCtrl(ctx, "公用_住院危急值推送方式");
                 // Setting "1" sends one broadcast with whatever receiver the caller already set on
                 // the critical.
                 if (sendType == "1")
@@ -60,7 +60,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             }
             else
             {
-                string sendType = DataFactory.GetSetParamCtrl(ctx, "公用_门急诊危急值推送方式");
+                string sendType = DataFactory.GetSiteParamCtrl(ctx, "公用_门急诊危急值推送方式");
                 if (sendType == "1")
                 {
                     NoticeUtils.Broadcast(critical, ctx);
@@ -78,7 +78,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
 
                     // The fallback department is optional; an empty setting means only the doctor
                     // receives the alert.
-                    string deptNo = DataFactory.GetSetParamCtrl(ctx, "公用_门急诊危急值推送的通用科室");
+                    string deptNo = DataFactory.GetSiteParamCtrl(ctx, "公用_门急诊危急值推送的通用科室");
                     if (string.IsNullOrEmpty(deptNo)) return;
                     critical.RecObjectId = deptNo;
                     critical.ReceiveType = NoticeReceiveType.Division;

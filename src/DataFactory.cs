@@ -66,7 +66,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             strSql = string.Format(strSql, SqlText(visitNo));
             return SqlDataAccess.ExecuteSqlStringAccessor<MedicalGroup>(ctx, strSql).ToList().FirstOrDefault();
         }
-        public static IList<MedItemEntity> GetMedItemListdByItemNo(Database ctx, string itemNo)
+        public static IList<MedItemEntity> GetMedItemListByItemNo(Database ctx, string itemNo)
         {
             // Applications with exam status 9 are excluded from the joined results.
             string strSql = string.Format(@"
@@ -78,7 +78,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             return itemList.ToList();
         }
 
-        public static ExamApplyMtEntity GetExamApplyByApplyNo(Database ctx, string itempNo)
+        public static ExamApplyMtEntity GetExamApplyByItemNo(Database ctx, string itemNo)
         {
             string strSql = string.Format(@"
                         SELECT  m.*
@@ -86,7 +86,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
                                 JOIN HealthCare.dbo.ExamApplyDt d ON d.ItemNo = i.ItemNo
                                                                     AND d.ItemCode = i.ItemCode
                                 JOIN HealthCare.dbo.ExamApplyMt m ON m.ApplyNo = d.ApplyNo And m.ExamStatus <> 9
-		                        AND i.ItemNo='{0}' and m.ExamStatus NOT IN ('9') ", SqlText(itempNo));
+		                        AND i.ItemNo='{0}' and m.ExamStatus NOT IN ('9') ", SqlText(itemNo));
             ExamApplyMtEntity mt = SqlDataAccess.ExecuteSqlStringAccessor<ExamApplyMtEntity>(ctx, strSql).FirstOrDefault();
             return mt;
         }
@@ -118,7 +118,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             var list = SqlDataAccess.ExecuteSqlStringAccessor<ExamReportEntity>(ctx, strSql);
             return list.ToList();
         }
-        public static VisitRecordEntity GetVisitRecortByApplNo(Database ctx, string applyNo)
+        public static VisitRecordEntity GetVisitRecordByApplyNo(Database ctx, string applyNo)
         {
             string strSql = string.Format(@"SELECT  v.*
                                     FROM    HealthCare.dbo.VisitRecord v
@@ -130,7 +130,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
         /// Returns the trimmed value of a site setting; a missing parameter gives whatever
         /// Obj2StrTrim makes of null, which callers compare against codes like "1".
         /// </summary>
-        public static string GetSetParamCtrl(Database ctx, string paramId)
+        public static string GetSiteParamCtrl(Database ctx, string paramId)
         {
             string strSql = "SELECT ParamValue FROM HealthCare.dbo.SiteParamCtrl WHERE ParamID = @ParamID";
             DbCommand dbCommand = SqlDataAccess.GetSqlStringCommand(ctx, strSql);

@@ -43,7 +43,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
 
                 // The setting must be "host|port|user|password"; fewer parts or a non-numeric port
                 // throw and are logged as a failed push.
-                string[] configArr = DataFactory.GetSetParamCtrl(ctx, "公用_院内消息连接配置").Split('|');
+                string[] configArr = DataFactory.GetSiteParamCtrl(ctx, "公用_院内消息连接配置").Split('|');
                 string hostName = configArr[0];
                 int port = Convert.ToInt32(configArr[1]);
                 string username = configArr[2];
