@@ -23,9 +23,9 @@ namespace IxviTra.Adapter.BizComponent.ORU
         internal static DateTime GetNow(Database ctx)
         {
           
-            object ostime = SqlDataAccess.ExecuteScalar(ctx, CommandType.Text, "select GETDATE()");
-            if (ostime != null)
-                return Convert.ToDateTime(ostime.ToString());
+            object dbTime = SqlDataAccess.ExecuteScalar(ctx, CommandType.Text, "select GETDATE()");
+            if (dbTime != null)
+                return Convert.ToDateTime(dbTime.ToString());
             else
                 return DateTime.Now;
         }

@@ -72,8 +72,8 @@ namespace IxviTra.Adapter.BizComponent.ORU
                         noticeModel.SetDefaultValues();
                         //json序列化
                         string jsonStr = Newtonsoft.Json.JsonConvert.SerializeObject(noticeModel);
-                        byte[] fileBytes = System.Text.Encoding.UTF8.GetBytes(jsonStr);
-                        model.BasicPublish(exchangeName, "", null, fileBytes);
+                        byte[] body = System.Text.Encoding.UTF8.GetBytes(jsonStr);
+                        model.BasicPublish(exchangeName, "", null, body);
                     }
                 }
 
