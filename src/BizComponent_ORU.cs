@@ -21,7 +21,6 @@ namespace IxviTra.Adapter.BizComponent.ORU
         public override string DoProcess(IMessage m)
         {
             ORU_R01 msg = m as ORU_R01;
-            string result = string.Empty;
             ORC orc = msg.GetPATIENT_RESULT(0).GetORDER_OBSERVATION(0).ORC;
             if (orc.OrderControl.Value == "UX" && orc.OrderStatus.Value == "CM")
             {
@@ -31,7 +30,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             {
                 throw new ArgumentNullException("不支持的业务类型");
             }
-            return result;
+            return string.Empty;
         }
         public void SendCriticalMsg(Notice.Critical critical, string ptType, MedOrderEntity medOrder, Database ctx)
         {

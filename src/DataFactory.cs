@@ -42,7 +42,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             if (seqName == null || !Regex.IsMatch(seqName, @"^[\w\.\[\]]+$"))
                 throw new ArgumentException("Invalid sequence name", "seqName");
             string s = string.Format("SELECT NEXT VALUE FOR {0}", seqName);
-            System.Data.Common.DbCommand cmd = SqlDataAccess.GetSqlStringCommand(ctx, s);
+            DbCommand cmd = SqlDataAccess.GetSqlStringCommand(ctx, s);
             object o = ctx.ExecuteScalar(cmd);
             if (o != null)
                 return o.ToString();
@@ -55,7 +55,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             // ordering is specified.
             string strSql = "SELECT  b.* FROM HealthCare.dbo.MedItem a,HealthCare.dbo.MedOrder b  WHERE a.OrderNo=b.OrderNo AND ItemNo='{0}'";
             strSql = string.Format(strSql, SqlText(itemNo));
-            return SqlDataAccess.DBExecuteSqlStringAccessor< MedOrderEntity>(ctx, strSql).ToList().FirstOrDefault();
+            return SqlDataAccess.DBExecuteSqlStringAccessor<MedOrderEntity>(ctx, strSql).FirstOrDefault();
         }
         public static MedicalGroup GetMedicalGroupByVisitNo(Database ctx, string visitNo)
         {
@@ -64,7 +64,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
                               FROM    HealthCare.dbo.InPatient i
                      LEFT JOIN HealthCare.dbo.MedicalGroupSet s ON i.MedicalGroupNo = s.MedicalGroupNo WHERE VisitNo='{0}'";
             strSql = string.Format(strSql, SqlText(visitNo));
-            return SqlDataAccess.ExecuteSqlStringAccessor<MedicalGroup>(ctx, strSql).ToList().FirstOrDefault();
+            return SqlDataAccess.ExecuteSqlStringAccessor<MedicalGroup>(ctx, strSql).FirstOrDefault();
         }
         public static IList<MedItemEntity> GetMedItemListByItemNo(Database ctx, string itemNo)
         {
@@ -74,8 +74,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
                         JOIN HealthCare.dbo.ExamApplyDt d ON d.ItemNo=i.ItemNo AND d.ItemCode=i.ItemCode
                         JOIN HealthCare.dbo.ExamApplyMt m ON m.ApplyNo=d.ApplyNo 
                         WHERE i.ItemNo='{0}'  and m.ExamStatus NOT IN ('9')  ", SqlText(itemNo));
-            var itemList = SqlDataAccess.ExecuteSqlStringAccessor<MedItemEntity>(ctx, strSql);
-            return itemList.ToList();
+            return SqlDataAccess.ExecuteSqlStringAccessor<MedItemEntity>(ctx, strSql).ToList();
         }
 
         public static ExamApplyMtEntity GetExamApplyByItemNo(Database ctx, string itemNo)
@@ -87,8 +86,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
                                                                     AND d.ItemCode = i.ItemCode
                                 JOIN HealthCare.dbo.ExamApplyMt m ON m.ApplyNo = d.ApplyNo And m.ExamStatus <> 9
 		                        AND i.ItemNo='{0}' and m.ExamStatus NOT IN ('9') ", SqlText(itemNo));
-            ExamApplyMtEntity mt = SqlDataAccess.ExecuteSqlStringAccessor<ExamApplyMtEntity>(ctx, strSql).FirstOrDefault();
-            return mt;
+            return SqlDataAccess.ExecuteSqlStringAccessor<ExamApplyMtEntity>(ctx, strSql).FirstOrDefault();
         }
         public static EmployeeEntity GetZZYS(Database ctx, string visitNo)
         {
@@ -106,17 +104,14 @@ namespace IxviTra.Adapter.BizComponent.ORU
                                                         LEFT JOIN HealthCare.dbo.InPatient i ON v.VisitNo = i.VisitNo
                                                         LEFT JOIN HealthCare.dbo.[Emergency] e ON v.VisitNo = e.VisitNo
                                                 WHERE   v.VisitNo = '{0}' )", SqlText(visitNo));
-            EmployeeEntity entity = SqlDataAccess.ExecuteSqlStringAccessor<EmployeeEntity>(ctx, strSql).FirstOrDefault();
-
-            return entity;
+            return SqlDataAccess.ExecuteSqlStringAccessor<EmployeeEntity>(ctx, strSql).FirstOrDefault();
         }
         public static IList<ExamReportEntity> GetExamReportEntity(Database ctx, string applyNo)
         {
             // Only report rows with IsDel1 equal to 0 are returned; an unknown apply number yields
             // an empty list, not null.
             string strSql = string.Format("SELECT * FROM HealthCare.dbo.ExamReport WHERE  IsDel1=0 AND ApplyNo='{0}'", SqlText(applyNo));
-            var list = SqlDataAccess.ExecuteSqlStringAccessor<ExamReportEntity>(ctx, strSql);
-            return list.ToList();
+            return SqlDataAccess.ExecuteSqlStringAccessor<ExamReportEntity>(ctx, strSql).ToList();
         }
         public static VisitRecordEntity GetVisitRecordByApplyNo(Database ctx, string applyNo)
         {

@@ -72,7 +72,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
                         noticeModel.SetDefaultValues();
                         //json序列化
                         string jsonStr = Newtonsoft.Json.JsonConvert.SerializeObject(noticeModel);
-                        byte[] body = System.Text.Encoding.UTF8.GetBytes(jsonStr);
+                        byte[] body = Encoding.UTF8.GetBytes(jsonStr);
                         model.BasicPublish(exchangeName, "", null, body);
                     }
                 }
