@@ -55,7 +55,7 @@ namespace IxviTra.Adapter.BizComponent.ORU
             // ordering is specified.
             string strSql = "SELECT  b.* FROM HealthCare.dbo.MedItem a,HealthCare.dbo.MedOrder b  WHERE a.OrderNo=b.OrderNo AND ItemNo='{0}'";
             strSql = string.Format(strSql, SqlText(itemNo));
-            return SqlDataAccess.DBExecuteSqlStringAccessor<MedOrderEntity>(ctx, strSql).FirstOrDefault();
+            return SqlDataAccess.ExecuteSqlStringAccessor<MedOrderEntity>(ctx, strSql).FirstOrDefault();
         }
         public static MedicalGroup GetMedicalGroupByVisitNo(Database ctx, string visitNo)
         {

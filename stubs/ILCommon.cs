@@ -52,9 +52,6 @@ namespace IL.Common
             }
             return list;
         }
-
-        public static IEnumerable<T> DBExecuteSqlStringAccessor<T>(Database db, string sql) where T : new() =>
-            ExecuteSqlStringAccessor<T>(db, sql);
     }
 
     public static class StrHelepr
